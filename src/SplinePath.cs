@@ -98,7 +98,8 @@ public class SplinePath
         if (splineIndex <= 0 && moveDirection < 0) return 0;
             
         var currentSplinePosition = GetSplinePositionBySplineIndex (splineIndex);
-        var floorIndex = (int)splineIndex;
+        // From the last sample the segment below it is the current one.
+        var floorIndex = Math.Min ((int)splineIndex, splinePoints.Count - 2);
         var preSplinePosition = splinePoints [floorIndex];
         var nextSplinePosition = splinePoints [floorIndex + 1];
         var preSplineDistance = Vector2.Distance (preSplinePosition, nextSplinePosition);

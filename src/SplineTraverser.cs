@@ -79,13 +79,18 @@ public class SplineTraverser : MonoBehaviour
     public void RandomizePoints ()
     {
         this.spline.points = new RageSplinePoint[0];
+        currentStartPosition = 0;
+        ResetFollowerCache ();
         RemoveAndAddPoints ();
     }
 
     void FixedUpdate ()
     {
         // Moves by speed per second along the path in fixed steps; the follower cache is stale
-        // after that.
+        // after that. A step that would hit the last sample extends the path first.
+        if (splinePath.MoveSplineIndex (currentStartPosition, speed * time.DeltaTime, 1) == splinePath.PointCount - 1) {
+            RemoveAndAddPoints ();
+        }
         currentStartPosition = splinePath.MoveSplineIndex (currentStartPosition, speed * time.DeltaTime, 1);
         ResetFollowerCache ();
     }
@@ -152,7 +157,10 @@ public class SplineTraverser : MonoBehaviour
             float tempPosition = splinePath.MoveSplineIndex (newPosition, pointDistance, 1);
 
             if (tempPosition == splinePath.PointCount - 1) {
+                // Dropped points shift the leader's index down; this index moves with it.
+                newPosition -= currentStartPosition;
                 RemoveAndAddPoints ();
+                newPosition += currentStartPosition;
                 tempPosition = splinePath.MoveSplineIndex (newPosition, pointDistance, 1);
             }
 
@@ -175,12 +183,12 @@ public class SplineTraverser : MonoBehaviour
         }
             
         do {
-            // Appends points in batches until at least PointBuffer exist, since sampling stops
-            // PointBuffer points short of the end.
+            // Appends points in batches until more than PointBuffer + 1 exist, since sampling
+            // leaves the last PointBuffer + 1 spans unsampled.
             for (int pointCount = 0; pointCount < addPointCount; pointCount++) {
                 this.splinePath.AddRandomPoint (randomPointMinDistance, randomPointMaxDistance, randomPointMaxAngleDelta, FullAssignedArea);
             }
-        } while(this.spline.points.Length < PointBuffer);
+        } while(this.spline.points.Length <= PointBuffer + 1);
 
         // Tangents are recomputed over all points every time, so earlier segments can change shape
         // a little after an extension.
