@@ -87,11 +87,13 @@ public class SplineTraverser : MonoBehaviour
     void FixedUpdate ()
     {
         // Moves by speed per second along the path in fixed steps; the follower cache is stale
-        // after that. A step that would hit the last sample extends the path first.
-        if (splinePath.MoveSplineIndex (currentStartPosition, speed * time.DeltaTime, 1) == splinePath.PointCount - 1) {
+        // after that. A step that hits the last sample extends the path and is taken again.
+        var newPosition = splinePath.MoveSplineIndex (currentStartPosition, speed * time.DeltaTime, 1);
+        if (newPosition == splinePath.PointCount - 1) {
             RemoveAndAddPoints ();
+            newPosition = splinePath.MoveSplineIndex (currentStartPosition, speed * time.DeltaTime, 1);
         }
-        currentStartPosition = splinePath.MoveSplineIndex (currentStartPosition, speed * time.DeltaTime, 1);
+        currentStartPosition = newPosition;
         ResetFollowerCache ();
     }
 
