@@ -58,10 +58,15 @@ for (int frame = 1; frame <= 3; frame++) {
         input.SetLowestVibrationThisFrame (1, 0.1f, 0.5f);
     }
     padObject.SendMessage ("LateUpdate");
-    Console.WriteLine ("frame " + frame + " motors: pad 1 " + GamePad.LeftMotors [0] + "/" + GamePad.RightMotors [0] + ", pad 2 " + GamePad.LeftMotors [1] + "/" + GamePad.RightMotors [1]);
+    Console.WriteLine ("frame " + frame + " motors: " + Motors ());
 }
 UnityEngine.Object.Destroy (padObject);
-Console.WriteLine ("destroyed: motors pad 1 " + GamePad.LeftMotors [0] + "/" + GamePad.RightMotors [0] + ", pad 2 " + GamePad.LeftMotors [1] + "/" + GamePad.RightMotors [1]);
+Console.WriteLine ("destroyed: motors " + Motors ());
+
+static string Motors ()
+{
+    return "pad 1 " + GamePad.LeftMotors [0] + "/" + GamePad.RightMotors [0] + ", pad 2 " + GamePad.LeftMotors [1] + "/" + GamePad.RightMotors [1];
+}
 
 static void SetSerializedField (object component, string name, object value)
 {
